@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace FixPoseChannels
@@ -165,7 +166,7 @@ namespace FixPoseChannels
                         // columns are ignored.
                         s = s.Substring(s.LastIndexOf(" ")).Trim();
                         double value;
-                        if (Double.TryParse(s, out value))
+                        if (Double.TryParse(s, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
                         {
                             // The indexer overwrites a pre-filled key, and it adds a key for an
                             // index outside 0 to Count-1 without any error.
@@ -337,13 +338,13 @@ namespace FixPoseChannels
                     {
                         double db;
                         string s = line.Trim();
-                        // Reads the second space-separated token. Double.Parse uses the current
-                        // culture and throws if the token is missing or not a number.
-                        db = Double.Parse(s.Split(' ')[1].Trim());
+                        // Reads the second space-separated token, with a point as the decimal
+                        // separator. Double.Parse throws if the token is missing or not a number.
+                        db = Double.Parse(s.Split(' ')[1].Trim(), CultureInfo.InvariantCulture);
                         // Values at or below 0.00001 count as no bulge.
                         if (db > 0.00001)
                         {
-                            _currentChannel.DoBulgeRight = true;
+                            _currentChannel.DoBulgeLeft = true;
                             _currentChannel.LeftBulgeMap = "bulgeLeft_" + _currentChannel.InternalName;
                         }
 
@@ -352,10 +353,10 @@ namespace FixPoseChannels
                     {
                         double db;
                         string s = line.Trim();
-                        db = Double.Parse(s.Split(' ')[1].Trim());
+                        db = Double.Parse(s.Split(' ')[1].Trim(), CultureInfo.InvariantCulture);
                         if (db > 0.00001)
                         {
-                            _currentChannel.DoBulgeLeft = true;
+                            _currentChannel.DoBulgeRight = true;
                             _currentChannel.RightBulgeMap = "bulgeRight_" + _currentChannel.InternalName;
                         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 
@@ -420,7 +421,7 @@ namespace FixPoseChannels
                             double[] weig = new double[CarraraVertex.chan];
                             for (int j = 0; j < CarraraVertex.chan; j++)
                             {
-                                weig[j] = double.Parse(numbx[i + j].Trim());
+                                weig[j] = double.Parse(numbx[i + j].Trim(), CultureInfo.InvariantCulture);
                             }
                             _vertex.weig.Add(weig);
                         }

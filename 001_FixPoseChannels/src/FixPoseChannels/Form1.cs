@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 using System.IO;
@@ -154,7 +155,7 @@ namespace FixPoseChannels
                                     {
                                         foreach (double x in w) {
                                             writer.Write(",");
-                                            writer.Write(x);
+                                            writer.Write(x.ToString(CultureInfo.InvariantCulture));
                                         }
                                     }
                                     writer.WriteLine("");
@@ -637,7 +638,8 @@ namespace FixPoseChannels
         /// Lays out this actor's weight slots in a fixed order: X rotation and its two bulge slots,
         /// then the Z channel, then the Y channel. The Z channel fills the rotY slots and the Y
         /// channel the rotZ slots. Unused slots are -1. Example: X with bulge, Z without, and Y
-        /// with bulge gives rotX 0, nBlX 1, pBlX 2, rotY 3, rotZ 4, nBlZ 5, pBlZ 6, and wcnt 7.
+        /// with bulge gives rotX 0, nBlX 1, pBlX 2, rotY 3, rotZ 4, nBlZ 5, pBlZ 6, and wcnt 7. With
+        /// all three bulging, the Y bulge slots stay -1, so wcnt stays within the chan (8) slots.
         /// </summary>
         private void getJoints(PoserActor poserActor, CarraraActor carraraActor)
         {
@@ -708,7 +710,9 @@ namespace FixPoseChannels
             {
                 carraraActor.jointData.rotZ = carraraActor.jointData.wcnt;
                 carraraActor.jointData.wcnt += 1;
-                if (yJoint.DoBulge)
+                // The bulge pair needs two more of the chan slots, which are all taken when X and
+                // Z bulge too.
+                if (yJoint.DoBulge && carraraActor.jointData.wcnt + 2 <= CarraraVertex.chan)
                 {
                     carraraActor.jointData.bulg = 1;
                     carraraActor.jointData.nBlZ = carraraActor.jointData.wcnt;
