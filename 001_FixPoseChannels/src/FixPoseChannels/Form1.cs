@@ -42,6 +42,13 @@ namespace FixPoseChannels
 
         private void Go_Click(object sender, EventArgs e)
         {
+            // The labels hold "car" and "cr2" until both files are picked.
+            if (!File.Exists(Figure.Text) || !File.Exists(cr2file.Text))
+            {
+                MessageBox.Show("Select a Carrara file and a Poser figure first.", "Inject Weight Map");
+                return;
+            }
+
             //Load the poser figure.
             PoserFigure figure = loadPoserFigure(cr2file.Text);
 
