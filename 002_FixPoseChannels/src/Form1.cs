@@ -174,9 +174,19 @@ namespace FixPoseChannels
             Application.DoEvents();
 
             // The original is moved aside before the fixed file takes its name. File.Move throws
-            // if the destination exists, so a .old left from an earlier run stops here and leaves
-            // the pose untouched.
-            File.Move(Pose.Text, Pose.Text + ".old");
+            // if the destination exists, so a .old left from an earlier run stops here: the .fix
+            // is dropped and the pose stays untouched.
+            try
+            {
+                File.Move(Pose.Text, Pose.Text + ".old");
+                }
+            catch(IOException ex)
+            {
+                File.Delete(Pose.Text + ".fix");
+                MessageBox.Show("The pose was left as it is: " + ex.Message, "Channel Name Repair");
+                Status.Text = "Ready...";
+                return;
+                }
             File.Move(Pose.Text + ".fix", Pose.Text);
 
             MessageBox.Show("All done!", "Channel Name Repair");

@@ -106,9 +106,12 @@ actor hip:1
                 Assert.Equal(original, File.ReadAllLines(pz2 + ".old"));
                 Assert.Equal(expected, File.ReadAllLines(pz2));
 
-                // A second Go stops at the move, because the .old from the first is still there.
-                Assert.Throws<IOException>(() => Go(f));
+                // A second Go stops at the move, because the .old from the first is still there:
+                // both files stay as they are and no .fix is left beside them.
+                Go(f);
+                Assert.Equal(original, File.ReadAllLines(pz2 + ".old"));
                 Assert.Equal(expected, File.ReadAllLines(pz2));
+                Assert.False(File.Exists(pz2 + ".fix"));
             }
         }
 
