@@ -35,6 +35,13 @@ namespace FixPoseChannels
 
         private void Go_Click(object sender, EventArgs e)
         {
+            // The labels hold "cr2" and "pz2" until both files are picked.
+            if(!File.Exists(Figure.Text) || !File.Exists(Pose.Text))
+            {
+                MessageBox.Show("Select a figure and a pose first.", "Channel Name Repair");
+                return;
+                }
+
             // Create the figure.
 
             PoserFigure f = new PoserFigure();
