@@ -122,29 +122,29 @@ namespace FixPoseChannels
                         // The first FigI number is one more than the joint id used as the byId
                         // key, and the second indexes that actor's vlist. For example, "FigI 3,
                         // 12" looks up joint id 2, vertex 12.
-                        int vnum = int.Parse(items[0].Trim()) - 1;
-                        int joint = int.Parse(items[1].Trim());
+                        int jointId = int.Parse(items[0].Trim()) - 1;
+                        int vertexNum = int.Parse(items[1].Trim());
                         // Any miss falls back to copying l3 to l5 unchanged: an unknown id, a
                         // joint with no converted actor, or a vertex index outside vlist.
-                        if (byId.ContainsKey(vnum))
+                        if (byId.ContainsKey(jointId))
                         {
-                            string jname = byId[vnum];
+                            string jname = byId[jointId];
                             if (carraraActors.ContainsKey(jname))
                             {
                                 Status.Text = "Injecting joint: " + jname;
                                 Application.DoEvents();
                                 CarraraActor cactor = carraraActors[jname];
-                                if (joint >= 0 & joint < cactor.vlist.Count)
+                                if (vertexNum >= 0 & vertexNum < cactor.vlist.Count)
                                 {
                                     
-                                    CarraraVertex vertex = cactor.vlist[joint];
+                                    CarraraVertex vertex = cactor.vlist[vertexNum];
                                     writer.Write("prmJ ");
                                     // getPrmJ must run before scrubJointList, because the scrub
                                     // can take the parent out of vertex.join and getPrmJ needs the
                                     // full list. join and weig are written after the scrub, so
                                     // their counts match what remains.
                                     writer.WriteLine(getPrmJ(vertex, carraraActors, byId, cactor.parent));
-                                    scrubJointList(vnum, cactor.parent, carraraActors, byId, vertex);
+                                    scrubJointList(jointId, cactor.parent, carraraActors, byId, vertex);
                                     writer.Write("join ");
                                     writer.Write(vertex.join.Count);
                                     foreach (int j in vertex.join)
