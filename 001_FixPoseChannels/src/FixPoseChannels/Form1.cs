@@ -255,58 +255,56 @@ namespace FixPoseChannels
             // jointData slots, because getWeightList in the second pass reads other actors' slot
             // layouts through carraraActors. An actor is converted only if it has weight maps and
             // its name is a known joint.
-            for (var iPa = 0; iPa < figure.Actors.Count; iPa++)
+            for (var i = 0; i < figure.Actors.Count; i++)
             {
-                var actor = figure.Actors[iPa];
+                var actor = figure.Actors[i];
                 if (actor.Weights.Count > 0 && carraraJointLookup.ContainsKey(actor.InternalName))
                 {
                     var joint = carraraJointLookup[actor.InternalName];
-                    var upd = new CarraraActor();
+                    var carraraActor = new CarraraActor();
                     // Dictionary.Add throws if two actors share an InternalName.
-                    carraraActors.Add(actor.InternalName, upd);
+                    carraraActors.Add(actor.InternalName, carraraActor);
                     Status.Text = "Adding " + actor.DisplayName;
                     Application.DoEvents();
-                    upd.displayName = actor.DisplayName;
-                    upd.name = actor.InternalName;
+                    carraraActor.displayName = actor.DisplayName;
+                    carraraActor.name = actor.InternalName;
                     if (carraraJointLookup.ContainsKey(actor.Parent))
                     {
-                        upd.parent = carraraJointLookup[actor.Parent];
+                        carraraActor.parent = carraraJointLookup[actor.Parent];
                     }
                     else
                     {
                         // With no known parent, the previous joint id is used: joint 5 gets parent
                         // 4.
-                        upd.parent = joint - 1;
+                        carraraActor.parent = joint - 1;
                     }
                     // The vertex count comes from the first weight map. Every other map is later
                     // indexed with the same vertex numbers.
-                    upd.vcnt = actor.Weights[0].Count;
-                    getJoints(actor, upd);
+                    carraraActor.vcnt = actor.Weights[0].Count;
+                    getJoints(actor, carraraActor);
                 }
             }
-            for (var iPa = 0; iPa < figure.Actors.Count; iPa++)
+            for (var i = 0; i < figure.Actors.Count; i++)
             {
-                var actor = figure.Actors[iPa];
+                var actor = figure.Actors[i];
                 if (carraraActors.ContainsKey(actor.InternalName))
                 {
-                    var upd = carraraActors[actor.InternalName];
+                    var carraraActor = carraraActors[actor.InternalName];
                     Status.Text = "Converting " + actor.DisplayName;
                     Application.DoEvents();
                     if (actor.Weights.Count > 0)
                     {
-                        int vnum = -1;
-                        // vnum always equals iVe, so a vertex's index in vlist is the vertex
-                        // number that the second FigI value selects in Go_Click.
-                        for (var iVe = 0; iVe < actor.Weights[0].Count; iVe++)
+                        // A vertex's index in vlist is the vertex number that the second FigI
+                        // value selects in Go_Click.
+                        for (var vertexNum = 0; vertexNum < actor.Weights[0].Count; vertexNum++)
                         {
-                            vnum = vnum + 1;
                             CarraraVertex vertex = new CarraraVertex();
-                            upd.vlist.Add(vertex);
+                            carraraActor.vlist.Add(vertex);
                             vertex.prmJ = carraraJointLookup[actor.InternalName];
                             // join is filled before getWeightList, which adds one weight array per
                             // join entry in the same order.
                             getJointList(figure, actor, carraraJointLookup, vertex.join);
-                            getWeightList(figure, carraraActors, carraraJointNameLookup, actor, upd, vertex, vnum);
+                            getWeightList(figure, carraraActors, carraraJointNameLookup, actor, carraraActor, vertex, vertexNum);
                         }
                     }
                 }
