@@ -807,21 +807,21 @@ namespace FixPoseChannels
         /// other joint, they come from this actor's channels whose OtherActor contains that joint's
         /// name, placed by the other actor's jointData.
         /// </summary>
-        private void getWeightList(PoserFigure figure, Dictionary<string, CarraraActor> CarraraActors, Dictionary<int, string> carraraJointLookup, PoserActor actor, CarraraActor carraraActor, CarraraVertex vertex, int vertexNum)
+        private void getWeightList(PoserFigure figure, Dictionary<string, CarraraActor> CarraraActors, Dictionary<int, string> carraraJointNameLookup, PoserActor actor, CarraraActor carraraActor, CarraraVertex vertex, int vertexNum)
         {
             foreach (int joint in vertex.join)
             {
-                WeightMap xJointLeft = null;
-                WeightMap zJointLeft = null;
-                WeightMap yJointLeft = null;
+                WeightMap xJointMap = null;
+                WeightMap zJointMap = null;
+                WeightMap yJointMap = null;
 
-                WeightMap xJointRight = null;
-                WeightMap zJointRight = null;
-                WeightMap yJointRight = null;
+                WeightMap xJointRightBulge = null;
+                WeightMap zJointRightBulge = null;
+                WeightMap yJointRightBulge = null;
 
-                WeightMap xJointScale = null;
-                WeightMap zJointScale = null;
-                WeightMap yJointScale = null;
+                WeightMap xJointLeftBulge = null;
+                WeightMap zJointLeftBulge = null;
+                WeightMap yJointLeftBulge = null;
 
                 WeightMap sJointScale = null;
 
@@ -839,82 +839,82 @@ namespace FixPoseChannels
                     // LeftBulgeMap the pBl slot. Math is recorded only for the own joint.
                     if (XJoint != null)
                     {
-                        xJointLeft = getWeightMap(actor, XJoint.WeightMap);
-                        xJointRight = getWeightMap(actor, XJoint.RightBulgeMap);
-                        xJointScale = getWeightMap(actor, XJoint.LeftBulgeMap);
-                        if (xJointLeft != null)
+                        xJointMap = getWeightMap(actor, XJoint.WeightMap);
+                        xJointRightBulge = getWeightMap(actor, XJoint.RightBulgeMap);
+                        xJointLeftBulge = getWeightMap(actor, XJoint.LeftBulgeMap);
+                        if (xJointMap != null)
                         {
-                            vertex.MathX = xJointLeft.Math;
+                            vertex.MathX = xJointMap.Math;
                         }
                     }
                     if (ZJoint != null)
                     {
-                        zJointLeft = getWeightMap(actor, ZJoint.WeightMap);
-                        zJointRight = getWeightMap(actor, ZJoint.RightBulgeMap);
-                        zJointScale = getWeightMap(actor, ZJoint.LeftBulgeMap);
-                        if (zJointLeft != null)
+                        zJointMap = getWeightMap(actor, ZJoint.WeightMap);
+                        zJointRightBulge = getWeightMap(actor, ZJoint.RightBulgeMap);
+                        zJointLeftBulge = getWeightMap(actor, ZJoint.LeftBulgeMap);
+                        if (zJointMap != null)
                         {
-                            vertex.MathY = zJointLeft.Math;
+                            vertex.MathY = zJointMap.Math;
                         }
                     }
                     if (YJoint != null)
                     {
-                        yJointLeft = getWeightMap(actor, YJoint.WeightMap);
-                        yJointRight = getWeightMap(actor, YJoint.RightBulgeMap);
-                        yJointScale = getWeightMap(actor, YJoint.LeftBulgeMap);
-                        if (yJointLeft != null)
+                        yJointMap = getWeightMap(actor, YJoint.WeightMap);
+                        yJointRightBulge = getWeightMap(actor, YJoint.RightBulgeMap);
+                        yJointLeftBulge = getWeightMap(actor, YJoint.LeftBulgeMap);
+                        if (yJointMap != null)
                         {
-                            vertex.MathZ = yJointLeft.Math;
+                            vertex.MathZ = yJointMap.Math;
                         }
                     }
                     if (carraraActor.jointData.rotX != -1)
-                        if (xJointLeft != null)
+                        if (xJointMap != null)
                         {
-                            nums[carraraActor.jointData.rotX] = xJointLeft.Weights[vertexNum];
+                            nums[carraraActor.jointData.rotX] = xJointMap.Weights[vertexNum];
                         }
                     if (carraraActor.jointData.nBlX != -1)
-                        if (xJointRight != null)
+                        if (xJointRightBulge != null)
                         {
-                            nums[carraraActor.jointData.nBlX] = xJointRight.Weights[vertexNum];
+                            nums[carraraActor.jointData.nBlX] = xJointRightBulge.Weights[vertexNum];
                         }
                     if (carraraActor.jointData.pBlX != -1)
-                        if (xJointScale != null)
+                        if (xJointLeftBulge != null)
                         {
-                            nums[carraraActor.jointData.pBlX] = xJointScale.Weights[vertexNum];
+                            nums[carraraActor.jointData.pBlX] = xJointLeftBulge.Weights[vertexNum];
                         }
                     if (carraraActor.jointData.rotY != -1)
-                        if (zJointLeft != null)
+                        if (zJointMap != null)
                         {
-                            nums[carraraActor.jointData.rotY] = zJointLeft.Weights[vertexNum];
+                            nums[carraraActor.jointData.rotY] = zJointMap.Weights[vertexNum];
                         }
                     if (carraraActor.jointData.nBlY != -1)
-                        if (zJointRight != null)
+                        if (zJointRightBulge != null)
                         {
-                            nums[carraraActor.jointData.nBlY] = zJointRight.Weights[vertexNum];
+                            nums[carraraActor.jointData.nBlY] = zJointRightBulge.Weights[vertexNum];
                         }
                     if (carraraActor.jointData.pBlY != -1)
-                        if (zJointScale != null)
+                        if (zJointLeftBulge != null)
                         {
-                            nums[carraraActor.jointData.pBlY] = zJointScale.Weights[vertexNum];
+                            nums[carraraActor.jointData.pBlY] = zJointLeftBulge.Weights[vertexNum];
                         }
                     if (carraraActor.jointData.rotZ != -1)
-                        if (yJointLeft != null)
+                        if (yJointMap != null)
                         {
-                            nums[carraraActor.jointData.rotZ] = yJointLeft.Weights[vertexNum];
+                            nums[carraraActor.jointData.rotZ] = yJointMap.Weights[vertexNum];
                         }
                     if (carraraActor.jointData.nBlZ != -1)
-                        if (yJointRight != null) {
-                            nums[carraraActor.jointData.nBlZ] = yJointRight.Weights[vertexNum];
+                        if (yJointRightBulge != null) {
+                            nums[carraraActor.jointData.nBlZ] = yJointRightBulge.Weights[vertexNum];
                         }
                     if (carraraActor.jointData.pBlZ != -1)
-                        if (yJointScale != null)
+                        if (yJointLeftBulge != null)
                         {
-                            nums[carraraActor.jointData.pBlZ] = yJointScale.Weights[vertexNum];
+                            nums[carraraActor.jointData.pBlZ] = yJointLeftBulge.Weights[vertexNum];
                         }
                 }
                 else
                 {
-                    PoserActor otherActor = getActor(carraraJointLookup[joint], figure);
+                    PoserActor otherActor = getActor(carraraJointNameLookup[joint], figure);
                     if (otherActor != null)
                         if (CarraraActors.ContainsKey(otherActor.InternalName))
                         {
@@ -922,23 +922,23 @@ namespace FixPoseChannels
                             PoserChannel xWeights = getOtherXJoint(actor, otherActor.InternalName);
                             if (xWeights != null)
                             {
-                                xJointLeft = getWeightMap(actor, xWeights.WeightMap);
-                                xJointRight = getWeightMap(actor, xWeights.RightBulgeMap);
-                                xJointScale = getWeightMap(actor, xWeights.LeftBulgeMap);
+                                xJointMap = getWeightMap(actor, xWeights.WeightMap);
+                                xJointRightBulge = getWeightMap(actor, xWeights.RightBulgeMap);
+                                xJointLeftBulge = getWeightMap(actor, xWeights.LeftBulgeMap);
                             }
                             PoserChannel zWeights = getOtherZJoint(actor, otherActor.InternalName);
                             if (zWeights != null)
                             {
-                                zJointLeft = getWeightMap(actor, zWeights.WeightMap);
-                                zJointRight = getWeightMap(actor, zWeights.RightBulgeMap);
-                                zJointScale = getWeightMap(actor, zWeights.LeftBulgeMap);
+                                zJointMap = getWeightMap(actor, zWeights.WeightMap);
+                                zJointRightBulge = getWeightMap(actor, zWeights.RightBulgeMap);
+                                zJointLeftBulge = getWeightMap(actor, zWeights.LeftBulgeMap);
                             }
                             PoserChannel yWeights = getOtherYJoint(actor, otherActor.InternalName);
                             if (yWeights != null)
                             {
-                                yJointLeft = getWeightMap(actor, yWeights.WeightMap);
-                                yJointRight = getWeightMap(actor, yWeights.RightBulgeMap);
-                                yJointScale = getWeightMap(actor, yWeights.LeftBulgeMap);
+                                yJointMap = getWeightMap(actor, yWeights.WeightMap);
+                                yJointRightBulge = getWeightMap(actor, yWeights.RightBulgeMap);
+                                yJointLeftBulge = getWeightMap(actor, yWeights.LeftBulgeMap);
                             }
                             PoserChannel sWeights = getOtherScale(actor, otherActor.InternalName);
                             if (sWeights != null)
@@ -947,49 +947,49 @@ namespace FixPoseChannels
                             }
 
                             if (oActor.jointData.rotX != -1)
-                                if (xJointLeft != null)
+                                if (xJointMap != null)
                                 {
-                                    nums[oActor.jointData.rotX] = xJointLeft.Weights[vertexNum];
+                                    nums[oActor.jointData.rotX] = xJointMap.Weights[vertexNum];
                                 }
                             if (oActor.jointData.nBlX != -1)
-                                if (xJointRight != null)
+                                if (xJointRightBulge != null)
                                 {
-                                    nums[oActor.jointData.nBlX] = xJointRight.Weights[vertexNum];
+                                    nums[oActor.jointData.nBlX] = xJointRightBulge.Weights[vertexNum];
                                 }
                             if (oActor.jointData.pBlX != -1)
-                                if (xJointScale != null)
+                                if (xJointLeftBulge != null)
                                 {
-                                    nums[oActor.jointData.pBlX] = xJointScale.Weights[vertexNum];
+                                    nums[oActor.jointData.pBlX] = xJointLeftBulge.Weights[vertexNum];
                                 }
                             if (oActor.jointData.rotY != -1)
-                                if (zJointLeft != null)
+                                if (zJointMap != null)
                                 {
-                                    nums[oActor.jointData.rotY] = zJointLeft.Weights[vertexNum];
+                                    nums[oActor.jointData.rotY] = zJointMap.Weights[vertexNum];
                                 }
                             if (oActor.jointData.nBlY != -1)
-                                if (zJointRight != null)
+                                if (zJointRightBulge != null)
                                 {
-                                    nums[oActor.jointData.nBlY] = zJointRight.Weights[vertexNum];
+                                    nums[oActor.jointData.nBlY] = zJointRightBulge.Weights[vertexNum];
                                 }
                             if (oActor.jointData.pBlY != -1)
-                                if (zJointScale != null)
+                                if (zJointLeftBulge != null)
                                 {
-                                    nums[oActor.jointData.pBlY] = zJointScale.Weights[vertexNum];
+                                    nums[oActor.jointData.pBlY] = zJointLeftBulge.Weights[vertexNum];
                                 }
                             if (oActor.jointData.rotZ != -1)
-                                if (yJointLeft != null)
+                                if (yJointMap != null)
                                 {
-                                    nums[oActor.jointData.rotZ] = yJointLeft.Weights[vertexNum];
+                                    nums[oActor.jointData.rotZ] = yJointMap.Weights[vertexNum];
                                 }
                             if (oActor.jointData.nBlZ != -1)
-                                if (yJointRight != null)
+                                if (yJointRightBulge != null)
                                 {
-                                    nums[oActor.jointData.nBlZ] = yJointRight.Weights[vertexNum];
+                                    nums[oActor.jointData.nBlZ] = yJointRightBulge.Weights[vertexNum];
                                 }
                             if (oActor.jointData.pBlZ != -1)
-                                if (yJointScale != null)
+                                if (yJointLeftBulge != null)
                                 {
-                                    nums[oActor.jointData.pBlZ] = yJointScale.Weights[vertexNum];
+                                    nums[oActor.jointData.pBlZ] = yJointLeftBulge.Weights[vertexNum];
                                 }
                             if (sJointScale != null)
                             {
