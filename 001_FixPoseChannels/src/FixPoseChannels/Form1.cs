@@ -157,7 +157,7 @@ namespace FixPoseChannels
                                     // Each weight array has eight slots, so the count is arrays
                                     // times eight. Three remaining joints write "weig 24" followed
                                     // by 24 values.
-                                    writer.Write(vertex.weig.Count * 8);
+                                    writer.Write(vertex.weig.Count * CarraraVertex.chan);
                                     foreach (double[] w in vertex.weig)
                                     {
                                         foreach (double x in w) {
@@ -825,10 +825,7 @@ namespace FixPoseChannels
 
                 WeightMap sJointScale = null;
 
-                double[] nums =
-                {
-                    0, 0, 0, 0, 0, 0, 0, 0
-                };
+                double[] nums = new double[CarraraVertex.chan];
                 vertex.weig.Add(nums);
                 if (joint == vertex.prmJ)
                 {
