@@ -610,7 +610,7 @@ namespace FixPoseChannels
             return null;
         }
 
-        private PoserChannel getSnoothScale(PoserActor actor)
+        private PoserChannel getSmoothScale(PoserActor actor)
         {
             foreach (PoserChannel channel in actor.Channels)
             {
