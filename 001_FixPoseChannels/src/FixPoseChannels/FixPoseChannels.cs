@@ -168,14 +168,12 @@ namespace FixPoseChannels
 
                 case CarraraParseState.LookFor_nami:
 
-                    string p_indexRef;
                     if (line.Contains("nami"))
                     {
                         string n = line.Replace("nami", "").Trim().Replace("\"", "").Trim();
                         // Only the text before the first colon is kept as the joint name, so
                         // "lHand:1" is stored as "lHand".
-                        p_indexRef = n.Split(':')[0].Trim();
-                        _lastJoint = p_indexRef;
+                        _lastJoint = n.Split(':')[0].Trim();
                         _currentState = CarraraParseState.LookFor_join2;
                     }
 
@@ -376,12 +374,12 @@ namespace FixPoseChannels
                     else if (line.Contains("Actr"))
                     {
                         //hand back the finished actor and start the next one
-                        CarraraActor d_lastActor = _actor;
+                        CarraraActor lastActor = _actor;
 
                         _actor = new CarraraActor();
                         _currentState = CarraraParseState.LookForActorName;
 
-                        return d_lastActor;
+                        return lastActor;
                     }
                     break;
 
