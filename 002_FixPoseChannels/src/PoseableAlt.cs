@@ -49,17 +49,17 @@ namespace FixPoseChannels
         /// </summary>
         public string LookForAlternate(PoseFix fix)
         {
-            foreach (PoserActor _poserActor in this.Actors)
+            foreach (PoserActor poserActor in this.Actors)
             {
-                if (_poserActor.InternalName == fix.Actor)
-                    foreach (PoserItem _poserItem in _poserActor.Channels)
+                if (poserActor.InternalName == fix.Actor)
+                    foreach (PoserItem poserItem in poserActor.Channels)
                     {
-                        if (_poserItem.InternalName == fix.Channel)
+                        if (poserItem.InternalName == fix.Channel)
                             return null;
-                        if (_poserItem.DisplayName == fix.Channel)
-                            return _poserItem.InternalName;
-                        if (_poserItem.ItemName == fix.Channel)
-                            return _poserItem.InternalName;
+                        if (poserItem.DisplayName == fix.Channel)
+                            return poserItem.InternalName;
+                        if (poserItem.ItemName == fix.Channel)
+                            return poserItem.InternalName;
                     }
             }
             return null;
@@ -71,14 +71,14 @@ namespace FixPoseChannels
         /// </summary>
         public string UpdateDisplayName(PoseFix fix)
         {
-            foreach (PoserActor _poserActor in this.Actors)
+            foreach (PoserActor poserActor in this.Actors)
             {
-                if (_poserActor.InternalName == fix.Actor)
-                    foreach (PoserItem _poserItem in _poserActor.Channels)
+                if (poserActor.InternalName == fix.Actor)
+                    foreach (PoserItem poserItem in poserActor.Channels)
                     {
-                        if (_poserItem.InternalName == fix.Channel)
+                        if (poserItem.InternalName == fix.Channel)
                         {
-                            _poserItem.DisplayName = fix.Name;
+                            poserItem.DisplayName = fix.Name;
                         }
                     }
             }
@@ -142,9 +142,9 @@ namespace FixPoseChannels
                     {
                         _currentActor = new PoserActor();
                         _currentActor.InternalName = line.Replace("actor ", "").Trim();
-                        var _separatorIndex = _currentActor.InternalName.IndexOf(':');
-                        if (_separatorIndex > -1)
-                            _currentActor.InternalName = _currentActor.InternalName.Remove(_separatorIndex);
+                        var separatorIndex = _currentActor.InternalName.IndexOf(':');
+                        if (separatorIndex > -1)
+                            _currentActor.InternalName = _currentActor.InternalName.Remove(separatorIndex);
                         _currentState = ParseState.LookForActorName;
                     }
                     break;
@@ -257,9 +257,9 @@ namespace FixPoseChannels
                         var finishedActor = _currentActor;
                         _currentActor = new PoserActor();
                         _currentActor.InternalName = line.Replace("actor ", "").Trim();
-                        var _separatorIndex = _currentActor.InternalName.IndexOf(':');
-                        if (_separatorIndex > -1)
-                            _currentActor.InternalName = _currentActor.InternalName.Remove(_separatorIndex);
+                        var separatorIndex = _currentActor.InternalName.IndexOf(':');
+                        if (separatorIndex > -1)
+                            _currentActor.InternalName = _currentActor.InternalName.Remove(separatorIndex);
                         _currentState = ParseState.LookForActorName;
                         return finishedActor;
                     }
@@ -325,9 +325,9 @@ namespace FixPoseChannels
                         _currentFix = new PoseFix();
                         _currentFix.Actor = line.Replace("actor ", "").Trim();
                         
-                        var _separatorIndex = _currentFix.Actor.IndexOf(':');
-                        if (_separatorIndex > -1)
-                            _currentFix.Actor = _currentFix.Actor.Remove(_separatorIndex);
+                        var separatorIndex = _currentFix.Actor.IndexOf(':');
+                        if (separatorIndex > -1)
+                            _currentFix.Actor = _currentFix.Actor.Remove(separatorIndex);
                         
                         _currentState = ParseState.LookForChannels;
                     }
@@ -348,9 +348,9 @@ namespace FixPoseChannels
                     {
                         _currentFix.Actor = line.Replace("actor ", "").Trim();
                         
-                        var _separatorIndex = _currentFix.Actor.IndexOf(':');
-                        if (_separatorIndex > -1)
-                            _currentFix.Actor = _currentFix.Actor.Remove(_separatorIndex);
+                        var separatorIndex = _currentFix.Actor.IndexOf(':');
+                        if (separatorIndex > -1)
+                            _currentFix.Actor = _currentFix.Actor.Remove(separatorIndex);
 
                         _currentState = ParseState.LookForChannels;
                     }
@@ -396,9 +396,9 @@ namespace FixPoseChannels
 
                 case ParseState.GetActor:
                     // "lHand:2" gives the actor "lHand".
-                    var _separatorIndex = line.IndexOf(':');
-                    if (_separatorIndex > -1)
-                        _currentFix.Actor = line.Remove(_separatorIndex).Trim();
+                    var separatorIndex = line.IndexOf(':');
+                    if (separatorIndex > -1)
+                        _currentFix.Actor = line.Remove(separatorIndex).Trim();
                     else
                         _currentFix.Actor = line.Trim();
                     _currentState = ParseState.GetChannel;
@@ -442,8 +442,8 @@ namespace FixPoseChannels
             // An open included file is drained before reading resumes in this one.
             if (_subResolver !=  null)
             {
-                var _readString = _subResolver.readLine();
-                if (_readString != null) return _readString;
+                var readString = _subResolver.readLine();
+                if (readString != null) return readString;
                 _subResolver = null;
             }
             var line = _reader.ReadLine();
@@ -454,9 +454,9 @@ namespace FixPoseChannels
                     // Strips the keyword and the quotes to leave the path in the form the
                     // constructor expects.
                     _subResolver = new ReadScriptResolver(_runtimePath, line.Replace("readScript ", "").Replace("\"", "").Trim());
-                    var _readString = _subResolver.readLine();
+                    var readString = _subResolver.readLine();
                     // When the included file is empty, the readScript line itself is returned.
-                    if (_readString != null) return _readString;
+                    if (readString != null) return readString;
                     _subResolver = null;
                 }
                 return line;
