@@ -447,7 +447,7 @@ namespace FixPoseChannels
                 _subResolver = null;
             }
             var line = _reader.ReadLine();
-            while (line != null)
+            if (line != null)
             {
                 if (line.Contains("readScript"))
                 {
