@@ -104,10 +104,10 @@ namespace FixPoseChannels
         
             // Did we have an active actor at the end of this, add it.
 
-            PoserActor z = FigureParseMachine.getLastActor();
-            if(z != null)
+            PoserActor lastActor = FigureParseMachine.getLastActor();
+            if(lastActor != null)
             {
-                f.Actors.Add(z);
+                f.Actors.Add(lastActor);
                 }
 
             // Process each pose line.
