@@ -134,7 +134,7 @@ namespace FixPoseChannels
                                 Status.Text = "Injecting joint: " + jname;
                                 Application.DoEvents();
                                 CarraraActor cactor = carraraActors[jname];
-                                if (vertexNum >= 0 & vertexNum < cactor.vlist.Count)
+                                if (vertexNum >= 0 && vertexNum < cactor.vlist.Count)
                                 {
                                     
                                     CarraraVertex vertex = cactor.vlist[vertexNum];
